@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using eCDFObjects;
 using eCDFObjects.Data;
-using Utils;
 
 using System.Data.OleDb;
 
