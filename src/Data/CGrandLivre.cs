@@ -150,8 +150,8 @@ namespace eCDFObjects.Data
             }
             #region Business logic
 
-            // Checks from 2013 on: 0161 must equal 2257 at two decimals, 0162 must equal 2258
-            // exactly, and 1111 and 1112 must be zero at two decimals.
+            // Checks from 2013 on: 0161 must equal 2257 and 0162 must equal 2258 at two decimals,
+            // and 1111 and 1112 must be zero at two decimals.
             if (_annee >= 2013)
             {
                 string errlogErr0 = "Le champ {0} doit ête vide.";
@@ -169,7 +169,7 @@ namespace eCDFObjects.Data
                 string s0162n0 = string.Format("{0:0.00}", m0162n0).Replace(".", ",");
                 string s2258 = string.Format("{0:0.00}", m2258n0);
                 s2258 = s2258.Replace(".", ",");
-                if (m0162n0 != m2258n0)
+                if (s0162n0 != s2258)
                 {
                     cdffile.AddErrorMessage(String.Format(errlogErr6, "0162", "2258"));
                 }
