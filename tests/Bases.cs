@@ -68,9 +68,10 @@ namespace eCDFObjects.Tests
         }
 
         // Rubrique calculée : formules des deux exercices
-        internal void Somme(int _typedoc, int _id, string _code, string _coden, string _formulen, string _coden1, string _formulen1, bool _affiche = false)
+        internal void Somme(int _typedoc, int _id, string _code, string _coden, string _formulen, string _coden1, string _formulen1,
+            bool _affiche = false, bool _positive = false)
         {
-            Exec(Config, "INSERT INTO RUBRIQUE_SUM VALUES (?, ?, ?, ?, 1, ?, 0, ?, 2011, 9999)", _id, _code, _coden, _coden1, _affiche, _typedoc);
+            Exec(Config, "INSERT INTO RUBRIQUE_SUM VALUES (?, ?, ?, ?, 1, ?, ?, ?, 2011, 9999)", _id, _code, _coden, _coden1, _affiche, _positive, _typedoc);
             Exec(Config, "INSERT INTO RUBRIQUE_SUM_ITEM VALUES (?, ?, ?)", _id, _coden, _formulen);
             if (_coden1 != "") Exec(Config, "INSERT INTO RUBRIQUE_SUM_ITEM VALUES (?, ?, ?)", _id, _coden1, _formulen1);
         }
