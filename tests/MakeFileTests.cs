@@ -1,7 +1,11 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
 using Xunit;
+
+// La culture des threads est changée par un test : les tests ne tournent pas en parallèle
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace eCDFObjects.Tests
 {
@@ -65,6 +69,28 @@ namespace eCDFObjects.Tests
                     { "01", "01/01/2023" }, { "02", "31/12/2023" }, { "03", "EUR" },
                     { "0101", "1000,00" }, { "0202", "600,00" }, { "0302", "400,00" },
                     { "2385", "Exercice & bilan" }, { "2939", "12" } }, b.Champs("CA_PLANCOMPTA"));
+            }
+        }
+
+        // Sur une machine dont la culture sépare les dates par des points, les dates restent jj/mm/aaaa
+        [Fact]
+        public void DatesKeepTheirSlashesWhateverTheCulture()
+        {
+            CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (Bases b = new Bases())
+                {
+                    b.Rubrique(1, "A", "", "201", "202", 1);
+                    Assert.Null(b.Run(b.Params(1, true, false, false)).Error);
+                    Assert.Equal("01/01/2023", b.Champs("CA_BILAN")["01"]);
+                    Assert.Equal("31/12/2023", b.Champs("CA_BILAN")["02"]);
+                }
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
             }
         }
     }

@@ -288,10 +288,9 @@ namespace eCDFObjects.Data
 		        }
 		        else
 		        {
-			        // Day, month and year, as in 31/12/2012. In a custom format "/" is the
-			        // culture's date separator, so a culture with another separator changes the
-			        // output.
-			        strdate = String.Format("{0:dd/MM/yyyy}", _dtebalisevalue);
+			        // Day, month and year, as in 31/12/2012, whatever the culture of the machine:
+			        // the invariant culture keeps "/" as the separator and the Gregorian calendar.
+			        strdate = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:dd/MM/yyyy}", _dtebalisevalue);
 		        }
 		        CDFXMLWriteElementID("TextField", _attributvalue, strdate);
             }
