@@ -241,7 +241,7 @@ namespace eCDFObjects.SqlData
                     // Cancellation is checked after each row is added. Returning here leaves a
                     // partial list. UpdateJauge moves the progress gauge 4 steps per rubric.
                     _bilanpp.GetCDFFile().CancelWorkAction();
-                    if (_bilanpp.GetCDFFile().IsCancelled) return;
+                    if (_bilanpp.GetCDFFile().IsCancelled) {resdr.Close(); resconn.Close(); return;}
                     _bilanpp.GetCDFFile().UpdateJauge(4);
 
                 }
@@ -462,7 +462,7 @@ namespace eCDFObjects.SqlData
                         myexern0, myexern1, typesenscalc, taglist, valeurpositive));
 
                     _bilanpp.GetCDFFile().CancelWorkAction();
-                    if (_bilanpp.GetCDFFile().IsCancelled) return;
+                    if (_bilanpp.GetCDFFile().IsCancelled) {resdr.Close(); resconn.Close(); return;}
                     _bilanpp.GetCDFFile().UpdateJauge(4);
 
                 }
@@ -560,7 +560,7 @@ namespace eCDFObjects.SqlData
                         myexern0, myexern1, typesenscalc, taglist, valeurpositive));
 
                     _bilanpp.GetCDFFile().CancelWorkAction();
-                    if (_bilanpp.GetCDFFile().IsCancelled) return;
+                    if (_bilanpp.GetCDFFile().IsCancelled) {resdr.Close(); resconn.Close(); return;}
                     _bilanpp.GetCDFFile().UpdateJauge(4);
 
                 }
@@ -704,7 +704,7 @@ namespace eCDFObjects.SqlData
                                         // Cancellation is checked for each item. Returning here
                                         // means the partial sum is not added.
                                         _bilanpp.GetCDFFile().CancelWorkAction();
-                                        if (_bilanpp.GetCDFFile().IsCancelled) return;
+                                        if (_bilanpp.GetCDFFile().IsCancelled) {resesccomm.Close(); reseccomm.Close(); reseconn.Close(); return;}
                                     }
                                 }
                                 resesccomm.Close();
@@ -760,7 +760,7 @@ namespace eCDFObjects.SqlData
                                         }
 
                                         _bilanpp.GetCDFFile().CancelWorkAction();
-                                        if (_bilanpp.GetCDFFile().IsCancelled) return;
+                                        if (_bilanpp.GetCDFFile().IsCancelled) {resesccomm.Close(); reseccomm.Close(); reseconn.Close(); return;}
                                     }
                                 }
                                 resesccomm.Close();
@@ -774,16 +774,14 @@ namespace eCDFObjects.SqlData
                                 resultvaln0, resultval_n_1, typesenscalc, doafficher, valpositive));
 
                             _bilanpp.GetCDFFile().CancelWorkAction();
-                            if (_bilanpp.GetCDFFile().IsCancelled) return;
+                            if (_bilanpp.GetCDFFile().IsCancelled) {reseccomm.Close(); reseconn.Close(); return;}
                             _bilanpp.GetCDFFile().UpdateJauge(4);
                         }
                     }
                 }
                 reseccomm.Close();
-                // If cancellation is seen here, the method returns before the connection is
-                // closed.
                 _bilanpp.GetCDFFile().CancelWorkAction();
-                if (_bilanpp.GetCDFFile().IsCancelled) return;
+                if (_bilanpp.GetCDFFile().IsCancelled) {reseconn.Close(); return;}
                 reseconn.Close();
             }
             #region acces externe

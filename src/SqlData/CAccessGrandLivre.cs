@@ -195,9 +195,9 @@ namespace eCDFObjects.SqlData
 
                     // contrôle de l'utilisateur
                     _grandlivre.GetCDFFile().CancelWorkAction();
-                    // On cancel the method returns at once, leaving the reader and connection open
-                    // and the list partly filled. The caller still receives that partial list.
-                    if (_grandlivre.GetCDFFile().IsCancelled == true) return;
+                    // On cancel the reader and connection are closed and the method returns, leaving
+                    // the list partly filled. The caller still receives that partial list.
+                    if (_grandlivre.GetCDFFile().IsCancelled == true) {mydatareader.Close(); myoleconnection.Close(); return;}
 
                     // mise à jour de la barre de progression
                     _grandlivre.GetCDFFile().UpdateJauge(2);
@@ -318,7 +318,7 @@ namespace eCDFObjects.SqlData
 
                                 // contrôle de l'utilisateur
                                 _grandlivre.GetCDFFile().CancelWorkAction();
-                                if (_grandlivre.GetCDFFile().IsCancelled == true) return;
+                                if (_grandlivre.GetCDFFile().IsCancelled == true) {readersmpl.Close(); mydatareader.Close(); myoleconnection.Close(); return;}
                             }
 
                         }
@@ -335,7 +335,7 @@ namespace eCDFObjects.SqlData
 
                         // contrôle de l'utilisateur
                         _grandlivre.GetCDFFile().CancelWorkAction();
-                        if (_grandlivre.GetCDFFile().IsCancelled == true) return;
+                        if (_grandlivre.GetCDFFile().IsCancelled == true) {mydatareader.Close(); myoleconnection.Close(); return;}
 
                         // mise à jour de la barre de progression
                         _grandlivre.GetCDFFile().UpdateJauge(2);
@@ -346,7 +346,7 @@ namespace eCDFObjects.SqlData
 
                 // contrôle de l'utilisateur
                 _grandlivre.GetCDFFile().CancelWorkAction();
-                if (_grandlivre.GetCDFFile().IsCancelled == true) return;
+                if (_grandlivre.GetCDFFile().IsCancelled == true) {myoleconnection.Close(); return;}
 
                 myoleconnection.Close();
             }
