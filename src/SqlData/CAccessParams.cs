@@ -494,9 +494,8 @@ namespace eCDFObjects.SqlData{
     public CTypeDocumentItem[] TypeDocumentList {
       /* charger la liste des paramètres pour les documents */
       get {
-        // Built once and cached. An unsupported language throws on every read, because the array
-        // is allocated before the switch and then left with null slots. A later read therefore
-        // returns those null slots without throwing again.
+        // Built once and cached. An unsupported language throws on every read: the array is
+        // dropped before the throw, so no null slots stay cached.
         if (typedocumentlist == null) {
           // Eleven entries: three annual-accounts types in category 1 and eight VAT types in
           // category 2. The size must change if entries are added.
@@ -542,6 +541,7 @@ namespace eCDFObjects.SqlData{
               typedocumentlist[10] = new CTypeDocumentItem(8, 2, "Quaterly recapitulative statement of intracommunity of services");
               break;
             default:
+              typedocumentlist = null;
               throw new Exception("La langue des documents comptables n'a pas été défini!");
           }
         }
@@ -552,8 +552,8 @@ namespace eCDFObjects.SqlData{
     /* charger la liste des paramètres pour les catégories de documents */
     public CCategorieDocumentItem[] CategorieDocsList {
       get {
-        // Cached like the other lists. An unknown language throws, but leaves an array of two
-        // nulls behind it.
+        // Cached like the other lists. An unknown language throws on every read, and leaves no
+        // array of nulls behind it.
         if (categoriedocslist == null) {
           categoriedocslist = new CCategorieDocumentItem[2];
           switch (idlangue) {
@@ -570,6 +570,7 @@ namespace eCDFObjects.SqlData{
               categoriedocslist[1] = new CCategorieDocumentItem(2, "Value Added Tax (VAT)");
               break;
             default:
+              categoriedocslist = null;
               throw new Exception("La langue des catégories de documents n'a pas été défini!");
           }
         }
@@ -581,7 +582,7 @@ namespace eCDFObjects.SqlData{
     public CLangueDocumentItem[] LangueDocumentList {
       get {
         // The language codes are fixed at FR, DE and EN; only the display names follow idlangue.
-        // An unknown language throws once and leaves nulls cached.
+        // An unknown language throws on every read and leaves no nulls cached.
         if (languedocumentlist == null) {
           languedocumentlist = new CLangueDocumentItem[3];
           switch (idlangue) {
@@ -601,6 +602,7 @@ namespace eCDFObjects.SqlData{
               languedocumentlist[2]  = new CLangueDocumentItem("EN", "English");
               break;
             default:
+              languedocumentlist = null;
               throw new Exception("La langue des documents comptables n'a pas été défini!");
           }
         }
