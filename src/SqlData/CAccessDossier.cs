@@ -36,29 +36,32 @@ namespace eCDFObjects.SqlData{
       OleDbConnection cnx = TheNewConnection();
       cnx.Open();
 
-      OleDbDataReader dreader;
-      string sql = "";
-      // Classic mode stores a data path per company, while client/server mode stores a database
-      // name. Both are read from column 0 as a string.
-      switch (dbitype) {
-        case DataBaseZENSADEX.dbiHfSqlClassic:
-          sql = "SELECT CheminDonnees FROM SOCIETE WHERE (Code = ?)";
-          break;
-        case DataBaseZENSADEX.dbiHfSqlCltSrvr:
-          sql = "SELECT NomDeLaBase FROM SOCIETE WHERE (Code = ?)";
-          break;
-      }
-      if (sql != "") { 
-        OleDbCommand command = new OleDbCommand(sql, cnx);
-        command.Parameters.AddWithValue("@Code", _codedossier ?? "");
-        dreader = command.ExecuteReader();
-        if (dreader.Read()) {
-          code = (string) dreader.GetString(0);
+      try {
+        OleDbDataReader dreader;
+        string sql = "";
+        // Classic mode stores a data path per company, while client/server mode stores a database
+        // name. Both are read from column 0 as a string.
+        switch (dbitype) {
+          case DataBaseZENSADEX.dbiHfSqlClassic:
+            sql = "SELECT CheminDonnees FROM SOCIETE WHERE (Code = ?)";
+            break;
+          case DataBaseZENSADEX.dbiHfSqlCltSrvr:
+            sql = "SELECT NomDeLaBase FROM SOCIETE WHERE (Code = ?)";
+            break;
         }
-        dreader.Close();
-      } /* sql<>"" */
-      /* fermer la connexion */
-      cnx.Close();
+        if (sql != "") { 
+          OleDbCommand command = new OleDbCommand(sql, cnx);
+          command.Parameters.AddWithValue("@Code", _codedossier ?? "");
+          dreader = command.ExecuteReader();
+          if (dreader.Read()) {
+            code = (string) dreader.GetString(0);
+          }
+          dreader.Close();
+        } /* sql<>"" */
+      } finally {
+        /* fermer la connexion */
+        cnx.Close();
+      }
       return code;
     }
     #endregion
@@ -71,27 +74,30 @@ namespace eCDFObjects.SqlData{
       if (!bTraitement) {
         OleDbConnection cnx = TheNewConnection();
         cnx.Open();
-        OleDbCommand command = new OleDbCommand("SELECT Code " +
-          "FROM SOCIETE " +
-          "WHERE (TypePlan = 4) " + //TP_MONOENT
-          "ORDER BY Code ", cnx);
-        OleDbDataReader dreader = command.ExecuteReader();
-        /* préparer le tableau à retourner */
-        int i = 0;
-        while (dreader.Read()) {
-          // The array grows by one slot per row, so it always holds exactly the rows read.
-          i++;
-          /* ajuster la longueur du tableau */
-          if (dossierlist == null) {
-            dossierlist = new string[i];
-          } else {
-            Array.Resize<string>(ref dossierlist, i);
-          }
-          /* exploiter le résultat*/
-          dossierlist[i-1] = (string) dreader.GetString(0);
-        } /* while(dreader.Read()) */
-        dreader.Close();
-        cnx.Close();
+        try {
+          OleDbCommand command = new OleDbCommand("SELECT Code " +
+            "FROM SOCIETE " +
+            "WHERE (TypePlan = 4) " + //TP_MONOENT
+            "ORDER BY Code ", cnx);
+          OleDbDataReader dreader = command.ExecuteReader();
+          /* préparer le tableau à retourner */
+          int i = 0;
+          while (dreader.Read()) {
+            // The array grows by one slot per row, so it always holds exactly the rows read.
+            i++;
+            /* ajuster la longueur du tableau */
+            if (dossierlist == null) {
+              dossierlist = new string[i];
+            } else {
+              Array.Resize<string>(ref dossierlist, i);
+            }
+            /* exploiter le résultat*/
+            dossierlist[i-1] = (string) dreader.GetString(0);
+          } /* while(dreader.Read()) */
+          dreader.Close();
+        } finally {
+          cnx.Close();
+        }
       } /*if(!bTraitement)*/
       // The flag is set even if nothing was found. A second read then returns null without
       // querying again.

@@ -39,126 +39,129 @@ namespace eCDFObjects.SqlData {
       OleDbDataReader dreader;
       OleDbConnection dbconnect = TheNewConnection();
       dbconnect.Open();
-      /* intitaliser avec les en-têtes*/
-      nbredonnees = 20;
-      lqbsciencesdoc = 0;
-      if (ismakerubriquebl) {
-        // Balance-sheet document ids are 1, 2 and 3 for complete, abridged and S.P.F. An unknown
-        // type throws only when this section is requested.
-        switch (typedocument) {
-          case ETypeDocumentCDF_CAN.ecanDocumentComplet:
-            lqbsciencesdoc = 1;
-            break;
-          case ETypeDocumentCDF_CAN.ecanDocumentAbrege:
-            lqbsciencesdoc = 2;
-            break;
-          case ETypeDocumentCDF_CAN.ecanDocumentSoParFi:
-            lqbsciencesdoc = 3;
-            break;
-          default:
-            throw new Exception("L'option de document n'est pas défini!");
-        }
-        /* rubrique bilan */
-        OleDbCommand rubsbilancmd = new OleDbCommand(String.Format("SELECT COUNT(*) FROM RUBRIQUE_BILAN " +
-          "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", lqbsciencesdoc, annee), dbconnect);
-        /* lire */
-        dreader = rubsbilancmd.ExecuteReader();
-        while (dreader.Read()) {
-          if (!dreader.IsDBNull(0)) {
-            // Each balance item counts as 5 steps, e.g. 40 items add 200.
-            nbredonnees += 5 * dreader.GetInt32(0);
+      try {
+        /* intitaliser avec les en-têtes*/
+        nbredonnees = 20;
+        lqbsciencesdoc = 0;
+        if (ismakerubriquebl) {
+          // Balance-sheet document ids are 1, 2 and 3 for complete, abridged and S.P.F. An unknown
+          // type throws only when this section is requested.
+          switch (typedocument) {
+            case ETypeDocumentCDF_CAN.ecanDocumentComplet:
+              lqbsciencesdoc = 1;
+              break;
+            case ETypeDocumentCDF_CAN.ecanDocumentAbrege:
+              lqbsciencesdoc = 2;
+              break;
+            case ETypeDocumentCDF_CAN.ecanDocumentSoParFi:
+              lqbsciencesdoc = 3;
+              break;
+            default:
+              throw new Exception("L'option de document n'est pas défini!");
           }
-        } /*while dreader.Read()*/
-        dreader.Close();
-        /* rubrique grand livre */
-        OleDbCommand rubslggrndcmd = new OleDbCommand(String.Format("SELECT COUNT(*) AS Nombre " +
-          "FROM RUBRIQUE_SUM RS " +
-          "INNER JOIN RUBRIQUE_SUM_ITEM RSI ON RS.ID = RSI.IDRubriqueSum " +
-          "WHERE (RS.IDTypeDocument = {0}) ", lqbsciencesdoc), dbconnect);
-        /* lire */
-        dreader = rubslggrndcmd.ExecuteReader();
-        while (dreader.Read()) {
-          if (!dreader.IsDBNull(0)) {
-            // Linked sum items count as half, with integer division before multiplying by 5. For
-            // example, 7 links give 5*3=15.
-            nbredonnees += 5 * (dreader.GetInt32(0) / 2);
+          /* rubrique bilan */
+          OleDbCommand rubsbilancmd = new OleDbCommand(String.Format("SELECT COUNT(*) FROM RUBRIQUE_BILAN " +
+            "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", lqbsciencesdoc, annee), dbconnect);
+          /* lire */
+          dreader = rubsbilancmd.ExecuteReader();
+          while (dreader.Read()) {
+            if (!dreader.IsDBNull(0)) {
+              // Each balance item counts as 5 steps, e.g. 40 items add 200.
+              nbredonnees += 5 * dreader.GetInt32(0);
+            }
+          } /*while dreader.Read()*/
+          dreader.Close();
+          /* rubrique grand livre */
+          OleDbCommand rubslggrndcmd = new OleDbCommand(String.Format("SELECT COUNT(*) AS Nombre " +
+            "FROM RUBRIQUE_SUM RS " +
+            "INNER JOIN RUBRIQUE_SUM_ITEM RSI ON RS.ID = RSI.IDRubriqueSum " +
+            "WHERE (RS.IDTypeDocument = {0}) ", lqbsciencesdoc), dbconnect);
+          /* lire */
+          dreader = rubslggrndcmd.ExecuteReader();
+          while (dreader.Read()) {
+            if (!dreader.IsDBNull(0)) {
+              // Linked sum items count as half, with integer division before multiplying by 5. For
+              // example, 7 links give 5*3=15.
+              nbredonnees += 5 * (dreader.GetInt32(0) / 2);
+            }
+          } /*while(dreader.Read())*/
+          dreader.Close();
+        } /*if ismakerubriquebl*/
+        lqbsciencesdoc = 0;
+        if (ismakerubriquepp) {
+          // Profit-and-loss ids are 4, 5 and 6, i.e. the balance-sheet id plus 3. The query still
+          // reads RUBRIQUE_BILAN, filtered by these ids.
+          switch (typedocument) {
+            case ETypeDocumentCDF_CAN.ecanDocumentComplet:
+              lqbsciencesdoc = 4;
+              break;
+            case ETypeDocumentCDF_CAN.ecanDocumentAbrege:
+              lqbsciencesdoc = 5;
+              break;
+            case ETypeDocumentCDF_CAN.ecanDocumentSoParFi:
+              lqbsciencesdoc = 6;
+              break;
+            default:
+              throw new Exception("L'option de document n'est pas défini!");
           }
-        } /*while(dreader.Read())*/
-        dreader.Close();
-      } /*if ismakerubriquebl*/
-      lqbsciencesdoc = 0;
-      if (ismakerubriquepp) {
-        // Profit-and-loss ids are 4, 5 and 6, i.e. the balance-sheet id plus 3. The query still
-        // reads RUBRIQUE_BILAN, filtered by these ids.
-        switch (typedocument) {
-          case ETypeDocumentCDF_CAN.ecanDocumentComplet:
-            lqbsciencesdoc = 4;
-            break;
-          case ETypeDocumentCDF_CAN.ecanDocumentAbrege:
-            lqbsciencesdoc = 5;
-            break;
-          case ETypeDocumentCDF_CAN.ecanDocumentSoParFi:
-            lqbsciencesdoc = 6;
-            break;
-          default:
-            throw new Exception("L'option de document n'est pas défini!");
-        }
-        /* rubrique profits et pertes */
-        OleDbCommand rubspecmd = new OleDbCommand(String.Format("SELECT COUNT(*) FROM RUBRIQUE_BILAN " +
-          "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", lqbsciencesdoc, annee), dbconnect);
-        /* lire */
-        dreader = rubspecmd.ExecuteReader();
-        while (dreader.Read()) {
-          if (!dreader.IsDBNull(0)) {
-            nbredonnees += 5 * dreader.GetInt32(0);
-          }
-        } /*while dreader.Read()*/
-        dreader.Close();
-        /* rubrique grand livre */
-        OleDbCommand rubslggrndcmd = new OleDbCommand(String.Format("SELECT COUNT(*) AS Nombre " +
-          "FROM RUBRIQUE_SUM RS " +
-          "INNER JOIN RUBRIQUE_SUM_ITEM RSI ON RS.ID = RSI.IDRubriqueSum " +
-          "WHERE (RS.IDTypeDocument = {0}) ", lqbsciencesdoc), dbconnect);
-        /* lire */
-        dreader = rubslggrndcmd.ExecuteReader();
-        while (dreader.Read()) {
-          if (!dreader.IsDBNull(0)) {
-            nbredonnees += 5 * (dreader.GetInt32(0) / 2);
-          }
-        } /*while(dreader.Read())*/
-        dreader.Close();
-      } /*if ismakerubriquepp*/
-      lqbsciencesdoc = 0;
-      if (ismakegrandlivre) {
-        // The general ledger always uses id 7, whatever the document type. Here both accounts and
-        // sum links weigh 3 each, with no halving.
-        lqbsciencesdoc = 7;
-        /* plan comptable */
-        OleDbCommand plancmptcmd = new OleDbCommand(String.Format("SELECT COUNT(*) FROM PLAN_COMPTABLE " +
-          "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", lqbsciencesdoc, annee), dbconnect);
-        /* lire */
-        dreader = plancmptcmd.ExecuteReader();
-        while (dreader.Read()) {
-          if (!dreader.IsDBNull(0)) {
-            nbredonnees += 3 * dreader.GetInt32(0);
-          }
-        } /*while dreader.Read()*/
-        dreader.Close();
-        /* rubrique grand livre */
-        OleDbCommand rubslggrndcmd = new OleDbCommand(String.Format("SELECT COUNT(*) AS Nombre " +
-          "FROM RUBRIQUE_SUM RS " +
-          "INNER JOIN RUBRIQUE_SUM_ITEM RSI ON RS.ID = RSI.IDRubriqueSum " +
-          "WHERE (RS.IDTypeDocument = {0}) ", lqbsciencesdoc), dbconnect);
-        /* lire */
-        dreader = rubslggrndcmd.ExecuteReader();
-        while (dreader.Read()) {
-          if (!dreader.IsDBNull(0)) {
-            nbredonnees += 3 * dreader.GetInt32(0);
-          }
-        } /*while(dreader.Read())*/
-        dreader.Close();
-      } /*if ismakegrandlivre*/
-      dbconnect.Close();
+          /* rubrique profits et pertes */
+          OleDbCommand rubspecmd = new OleDbCommand(String.Format("SELECT COUNT(*) FROM RUBRIQUE_BILAN " +
+            "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", lqbsciencesdoc, annee), dbconnect);
+          /* lire */
+          dreader = rubspecmd.ExecuteReader();
+          while (dreader.Read()) {
+            if (!dreader.IsDBNull(0)) {
+              nbredonnees += 5 * dreader.GetInt32(0);
+            }
+          } /*while dreader.Read()*/
+          dreader.Close();
+          /* rubrique grand livre */
+          OleDbCommand rubslggrndcmd = new OleDbCommand(String.Format("SELECT COUNT(*) AS Nombre " +
+            "FROM RUBRIQUE_SUM RS " +
+            "INNER JOIN RUBRIQUE_SUM_ITEM RSI ON RS.ID = RSI.IDRubriqueSum " +
+            "WHERE (RS.IDTypeDocument = {0}) ", lqbsciencesdoc), dbconnect);
+          /* lire */
+          dreader = rubslggrndcmd.ExecuteReader();
+          while (dreader.Read()) {
+            if (!dreader.IsDBNull(0)) {
+              nbredonnees += 5 * (dreader.GetInt32(0) / 2);
+            }
+          } /*while(dreader.Read())*/
+          dreader.Close();
+        } /*if ismakerubriquepp*/
+        lqbsciencesdoc = 0;
+        if (ismakegrandlivre) {
+          // The general ledger always uses id 7, whatever the document type. Here both accounts and
+          // sum links weigh 3 each, with no halving.
+          lqbsciencesdoc = 7;
+          /* plan comptable */
+          OleDbCommand plancmptcmd = new OleDbCommand(String.Format("SELECT COUNT(*) FROM PLAN_COMPTABLE " +
+            "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", lqbsciencesdoc, annee), dbconnect);
+          /* lire */
+          dreader = plancmptcmd.ExecuteReader();
+          while (dreader.Read()) {
+            if (!dreader.IsDBNull(0)) {
+              nbredonnees += 3 * dreader.GetInt32(0);
+            }
+          } /*while dreader.Read()*/
+          dreader.Close();
+          /* rubrique grand livre */
+          OleDbCommand rubslggrndcmd = new OleDbCommand(String.Format("SELECT COUNT(*) AS Nombre " +
+            "FROM RUBRIQUE_SUM RS " +
+            "INNER JOIN RUBRIQUE_SUM_ITEM RSI ON RS.ID = RSI.IDRubriqueSum " +
+            "WHERE (RS.IDTypeDocument = {0}) ", lqbsciencesdoc), dbconnect);
+          /* lire */
+          dreader = rubslggrndcmd.ExecuteReader();
+          while (dreader.Read()) {
+            if (!dreader.IsDBNull(0)) {
+              nbredonnees += 3 * dreader.GetInt32(0);
+            }
+          } /*while(dreader.Read())*/
+          dreader.Close();
+        } /*if ismakegrandlivre*/
+      } finally {
+        dbconnect.Close();
+      }
       return nbredonnees;
     }/* GetNombreDonnees */
     #endregion

@@ -161,22 +161,25 @@ namespace eCDFObjects.SqlData{
         OleDbDataReader dreader;
         OleDbConnection cnx = TheNewConnection();
         cnx.Open();
-        /* init values */
-        agentnummat = "";
-        agentnumrcs = "";
-        agentnumtva = "";
-        agentprefix = "";
-        /* get values */
-        OleDbCommand parmscmd = new OleDbCommand("SELECT Matricule, RegistreCom, NumeroTVA, PrefixeCDF FROM PARAMS_INTRASTAT " , cnx);
-        dreader = parmscmd.ExecuteReader();
-        if (dreader.Read()) { 
-          agentnummat = dreader.GetString(0);
-          agentnumrcs = dreader.GetString(1);
-          agentnumtva = dreader.GetString(2);
-          agentprefix = dreader.GetString(3);
+        try {
+          /* init values */
+          agentnummat = "";
+          agentnumrcs = "";
+          agentnumtva = "";
+          agentprefix = "";
+          /* get values */
+          OleDbCommand parmscmd = new OleDbCommand("SELECT Matricule, RegistreCom, NumeroTVA, PrefixeCDF FROM PARAMS_INTRASTAT " , cnx);
+          dreader = parmscmd.ExecuteReader();
+          if (dreader.Read()) { 
+            agentnummat = dreader.GetString(0);
+            agentnumrcs = dreader.GetString(1);
+            agentnumtva = dreader.GetString(2);
+            agentprefix = dreader.GetString(3);
+          }
+          dreader.Close();
+        } finally {
+          cnx.Close();
         }
-        dreader.Close();
-        cnx.Close();
       } /* if(!traitement) */
       // Set after the first attempt whatever its outcome, so a missing row is never looked up
       // again.
@@ -291,101 +294,104 @@ namespace eCDFObjects.SqlData{
         OleDbDataReader dreader;
         OleDbConnection cnx = TheNewConnection();
         cnx.Open();
-        /* get values */
-        OleDbCommand parmscmd = new OleDbCommand("SELECT " +
-          "Matricule, NumeroTVA, " +
-          "Nom1, Nom2, CodeDevise, " + 
-          "RegistreCom, Rue, CodePays, CodePostal, Localite, " +
-          "NbEmploye, CodeLangue " +
-          "FROM SOCIETE" , cnx);
-        dreader = parmscmd.ExecuteReader();
-        if (dreader.Read()) { 
-          /* get data */
-          matricule = dreader.GetString(0);
-          numerotva = dreader.GetString(1);
-          // The two name columns are joined with a space. When Nom2 is blank the trailing space is
-          // removed by the Trim in NomSociete.
-          nomsociete = dreader.GetString(2) + " " + dreader.GetString(3);
-          codedevise = dreader.GetString(4);
-          /* get data */
-          registrecom = dreader.GetString(5);
-          adr1societe = dreader.GetString(6);
-          // The second address line is built as country-postcode plus two spaces plus locality,
-          // e.g. "L-1234  Town".
-          adr2societe = dreader.GetString(7) + "-" + dreader.GetString(8) + "  " + dreader.GetString(9);
-          nbreemployes = dreader.GetInt32(10);
-          // Language codes 1, 2 and 3 map to FR, DE and EN. Any other value falls back to FR.
-          switch (dreader.GetInt32(11)){
-            case 1:
-              codelangue="FR";
-              break;
-            case 2:
-              codelangue="DE";
-              break;
-            case 3:
-              codelangue="EN";
-              break;
-            default:
-              codelangue="FR";
-              break;
+        try {
+          /* get values */
+          OleDbCommand parmscmd = new OleDbCommand("SELECT " +
+            "Matricule, NumeroTVA, " +
+            "Nom1, Nom2, CodeDevise, " + 
+            "RegistreCom, Rue, CodePays, CodePostal, Localite, " +
+            "NbEmploye, CodeLangue " +
+            "FROM SOCIETE" , cnx);
+          dreader = parmscmd.ExecuteReader();
+          if (dreader.Read()) { 
+            /* get data */
+            matricule = dreader.GetString(0);
+            numerotva = dreader.GetString(1);
+            // The two name columns are joined with a space. When Nom2 is blank the trailing space is
+            // removed by the Trim in NomSociete.
+            nomsociete = dreader.GetString(2) + " " + dreader.GetString(3);
+            codedevise = dreader.GetString(4);
+            /* get data */
+            registrecom = dreader.GetString(5);
+            adr1societe = dreader.GetString(6);
+            // The second address line is built as country-postcode plus two spaces plus locality,
+            // e.g. "L-1234  Town".
+            adr2societe = dreader.GetString(7) + "-" + dreader.GetString(8) + "  " + dreader.GetString(9);
+            nbreemployes = dreader.GetInt32(10);
+            // Language codes 1, 2 and 3 map to FR, DE and EN. Any other value falls back to FR.
+            switch (dreader.GetInt32(11)){
+              case 1:
+                codelangue="FR";
+                break;
+              case 2:
+                codelangue="DE";
+                break;
+              case 3:
+                codelangue="EN";
+                break;
+              default:
+                codelangue="FR";
+                break;
+            }
           }
+          dreader.Close();
+          /* liste d'exercices */
+          string strdtystm = String.Format("{0:yyyyMMdd}", DateTime.Now);
+          OleDbCommand yearscmd = new OleDbCommand("SELECT Annee " +
+            "FROM EXERCICE_ENTETE " +
+            "WHERE (Annee >= 2011) AND (Date_Debut <= " + strdtystm + ")" + /* 2011 -> version 4 wde */
+            "ORDER BY Annee", cnx);
+          dreader = yearscmd.ExecuteReader();
+          int i = 0;
+          while (dreader.Read()) {
+            i++;
+            int thisyear = dreader.GetInt32(0);
+            if (exercicelist == null) {
+              exercicelist = new int[i];
+            } else {
+              Array.Resize<int>(ref exercicelist, i);
+            }
+            exercicelist[i-1] = thisyear;
+          }//while(dreader.Read())
+          dreader.Close();
+          /* liste des exercices et périodes */
+          OleDbCommand perscmd = new OleDbCommand("SELECT Annee, 1 AS CodePeriode, Date_Debut, Date_Fin " +
+            "FROM EXERCICE_ENTETE " +
+            "WHERE (Annee >= 2011) AND (Date_Debut <= " + strdtystm + ") " +
+            "ORDER BY Annee", cnx);
+          dreader = perscmd.ExecuteReader();
+          i = 0;
+          while (dreader.Read()) {
+            i++;
+            int thisyear = dreader.GetInt32(0);
+            int thisperiodeid = dreader.GetInt32(1);
+            DateTime thisdebut = dreader.GetDateTime(2);
+            DateTime thisfinal = dreader.GetDateTime(3);
+            // An end date in the future is capped at the current time. The current year's range then
+            // stops at today.
+            if (thisfinal > DateTime.Now) {
+              thisfinal = DateTime.Now;
+            }
+            /* date valeur debut */
+            if (datedebutlist == null) {
+              datedebutlist = new CAccessPeriodeItem[i];
+            } else {
+              Array.Resize<CAccessPeriodeItem>(ref datedebutlist, i);
+            }
+            datedebutlist[i-1] = new CAccessPeriodeItem(thisyear, thisperiodeid, thisdebut);
+            /* date valeur fin */
+            if (datefinallist == null) {
+              datefinallist = new CAccessPeriodeItem[i];
+            } else {
+              Array.Resize<CAccessPeriodeItem>(ref datefinallist, i);
+            }
+            datefinallist[i-1] = new CAccessPeriodeItem(thisyear, thisperiodeid, thisfinal);
+          }//while(dreader.Read())
+          dreader.Close();
+        } finally {
+          /* fermer la connexion */
+          cnx.Close();
         }
-        dreader.Close();
-        /* liste d'exercices */
-        string strdtystm = String.Format("{0:yyyyMMdd}", DateTime.Now);
-        OleDbCommand yearscmd = new OleDbCommand("SELECT Annee " +
-          "FROM EXERCICE_ENTETE " +
-          "WHERE (Annee >= 2011) AND (Date_Debut <= " + strdtystm + ")" + /* 2011 -> version 4 wde */
-          "ORDER BY Annee", cnx);
-        dreader = yearscmd.ExecuteReader();
-        int i = 0;
-        while (dreader.Read()) {
-          i++;
-          int thisyear = dreader.GetInt32(0);
-          if (exercicelist == null) {
-            exercicelist = new int[i];
-          } else {
-            Array.Resize<int>(ref exercicelist, i);
-          }
-          exercicelist[i-1] = thisyear;
-        }//while(dreader.Read())
-        dreader.Close();
-        /* liste des exercices et périodes */
-        OleDbCommand perscmd = new OleDbCommand("SELECT Annee, 1 AS CodePeriode, Date_Debut, Date_Fin " +
-          "FROM EXERCICE_ENTETE " +
-          "WHERE (Annee >= 2011) AND (Date_Debut <= " + strdtystm + ") " +
-          "ORDER BY Annee", cnx);
-        dreader = perscmd.ExecuteReader();
-        i = 0;
-        while (dreader.Read()) {
-          i++;
-          int thisyear = dreader.GetInt32(0);
-          int thisperiodeid = dreader.GetInt32(1);
-          DateTime thisdebut = dreader.GetDateTime(2);
-          DateTime thisfinal = dreader.GetDateTime(3);
-          // An end date in the future is capped at the current time. The current year's range then
-          // stops at today.
-          if (thisfinal > DateTime.Now) {
-            thisfinal = DateTime.Now;
-          }
-          /* date valeur debut */
-          if (datedebutlist == null) {
-            datedebutlist = new CAccessPeriodeItem[i];
-          } else {
-            Array.Resize<CAccessPeriodeItem>(ref datedebutlist, i);
-          }
-          datedebutlist[i-1] = new CAccessPeriodeItem(thisyear, thisperiodeid, thisdebut);
-          /* date valeur fin */
-          if (datefinallist == null) {
-            datefinallist = new CAccessPeriodeItem[i];
-          } else {
-            Array.Resize<CAccessPeriodeItem>(ref datefinallist, i);
-          }
-          datefinallist[i-1] = new CAccessPeriodeItem(thisyear, thisperiodeid, thisfinal);
-        }//while(dreader.Read())
-        dreader.Close();
-        /* fermer la connexion */
-        cnx.Close();
       } /* if(!traitement) */
       // Set after the first load. Lists stay null if no fiscal year matches.
       traitement = true;
