@@ -567,9 +567,10 @@ namespace eCDFObjects.Data
                 {
                     // Opens a modal dialog from the worker thread. It blocks the build until
                     // closed and receives both rubric lists, including the list of any section
-                    // that was not built.
+                    // that was not built. A closed modal dialog is not disposed by itself.
                     AddReferForm frmaddrefer = new AddReferForm(bilan.RubricList, profitperte.RubricList);
                     frmaddrefer.ShowDialog();
+                    frmaddrefer.Dispose();
                 }
             }
             catch (Exception exc)
