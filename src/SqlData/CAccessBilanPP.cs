@@ -165,7 +165,7 @@ namespace eCDFObjects.SqlData
                         typesenscalc = _bilanpp.GetTypeSensCalc(idsenscalcul);
                     }
 
-                    bool taglist = false;
+                    bool estobligatoire = false;
                     decimal myexern0 = 0;
                     decimal myexern1 = 0;
                     // Each rubric gets its own balance by its own sign rule. With tscNone both
@@ -193,7 +193,7 @@ namespace eCDFObjects.SqlData
                             // result of 2000 gives 2000 here and 0 on the loss rubric.
                             if ((codebil == resultatcodenamepluss) && (resultatcodenamepluss != resultatcodenameminus))
                             {
-                                taglist = true;
+                                estobligatoire = true;
                                 if (myexern0 < 0) myexern0 = 0;
                                 if (myexern1 < 0) myexern1 = 0;
                             }
@@ -201,7 +201,7 @@ namespace eCDFObjects.SqlData
                             // shows 0 when there is a profit.
                             if ((codebil == resultatcodenameminus) && (resultatcodenamepluss != resultatcodenameminus))
                             {
-                                taglist = true;
+                                estobligatoire = true;
                                 if (myexern0 > 0) myexern0 = 0;
                                 else myexern0 = Math.Abs(myexern0);
                                 if (myexern1 > 0) myexern1 = 0;
@@ -236,7 +236,7 @@ namespace eCDFObjects.SqlData
                     // The list is created on the first row, so the caller may pass null.
                     if (_rubriclist == null) _rubriclist = new List<CRubriqueBP>();
                     _rubriclist.Add(new CRubriqueBP(codebil, libelle, codebilparent, codereference, codetraiterexercicen, codetraiterexercicen_1,
-                        myexern0, myexern1, typesenscalc, taglist, valeurpositive));
+                        myexern0, myexern1, typesenscalc, estobligatoire, valeurpositive));
 
                     // Cancellation is checked after each row is added. Returning here leaves a
                     // partial list. UpdateJauge moves the progress gauge 4 steps per rubric.
@@ -341,7 +341,7 @@ namespace eCDFObjects.SqlData
                         typesenscalc = _bilanpp.GetTypeSensCalc(idsenscalcul);
                     }
 
-                    bool taglist = false;
+                    bool estobligatoire = false;
                     decimal myexern0 = 0;
                     decimal myexern1 = 0;
 
@@ -366,13 +366,13 @@ namespace eCDFObjects.SqlData
 
                             if ((codebil == resultatcodenamepluss) && (resultatcodenamepluss != resultatcodenameminus))
                             {
-                                taglist = true;
+                                estobligatoire = true;
                                 if (myexern0 < 0) myexern0 = 0;
                                 if (myexern1 < 0) myexern1 = 0;
                             }
                             if ((codebil == resultatcodenameminus) && (resultatcodenamepluss != resultatcodenameminus))
                             {
-                                taglist = true;
+                                estobligatoire = true;
                                 if (myexern0 > 0) myexern0 = 0;
                                 else myexern0 = Math.Abs(myexern0);
                                 if (myexern1 > 0) myexern1 = 0;
@@ -459,7 +459,7 @@ namespace eCDFObjects.SqlData
 
                     if (_rubriclist == null) _rubriclist = new List<CRubriqueBP>();
                     _rubriclist.Add(new CRubriqueBP(codebil, libelle, codebilparent, codereference, codetraiterexercicen, codetraiterexercicen_1,
-                        myexern0, myexern1, typesenscalc, taglist, valeurpositive));
+                        myexern0, myexern1, typesenscalc, estobligatoire, valeurpositive));
 
                     _bilanpp.GetCDFFile().CancelWorkAction();
                     if (_bilanpp.GetCDFFile().IsCancelled) {resdr.Close(); resconn.Close(); return;}
@@ -506,7 +506,7 @@ namespace eCDFObjects.SqlData
                         typesenscalc = _bilanpp.GetTypeSensCalc(idsenscalcul);
                     }
 
-                    bool taglist = false;
+                    bool estobligatoire = false;
                     decimal myexern0 = 0;
                     decimal myexern1 = 0;
                     MyAccessRubriqueValeur.GetSoldeRubrique(idconfigpcn, idoptiondocument, codebil, annee, ref myexern0, annee - 1, ref myexern1, typesenscalc);
@@ -521,7 +521,7 @@ namespace eCDFObjects.SqlData
 
                         if ((codebil == "P600000") || (codebil == "PP10400"))
                         {
-                            taglist = true;
+                            estobligatoire = true;
                             // For example, a result of -800 gives 0 on the profit rubrics and 800
                             // on the loss rubrics.
                             if (myexern0 < 0) myexern0 = 0;
@@ -529,7 +529,7 @@ namespace eCDFObjects.SqlData
                         }
                         if ((codebil == "A600000") || (codebil == "PP20400"))
                         {
-                            taglist = true;
+                            estobligatoire = true;
                             if (myexern0 > 0) myexern0 = 0;
                             else myexern0 = Math.Abs(myexern0);
                             if (myexern1 > 0) myexern1 = 0;
@@ -557,7 +557,7 @@ namespace eCDFObjects.SqlData
 
                     if (_rubriclist == null) _rubriclist = new List<CRubriqueBP>();
                     _rubriclist.Add(new CRubriqueBP(codebil, libelle, codebilparent, codereference, codetraiterexercicen, codetraiterexercicen_1,
-                        myexern0, myexern1, typesenscalc, taglist, valeurpositive));
+                        myexern0, myexern1, typesenscalc, estobligatoire, valeurpositive));
 
                     _bilanpp.GetCDFFile().CancelWorkAction();
                     if (_bilanpp.GetCDFFile().IsCancelled) {resdr.Close(); resconn.Close(); return;}
@@ -606,41 +606,41 @@ namespace eCDFObjects.SqlData
             private void GetComplexParams(CBilanPP _bilanpp, ref List<CRubriqueBP> _rubriclist)
             {
                 // remplir le tableau des rubriques de bil
-                OleDbConnection reseconn = TheNewConnection();
-                reseconn.Open();
-                OleDbCommand reseccommcommt = new OleDbCommand(String.Format(
+                OleDbConnection resconn = TheNewConnection();
+                resconn.Open();
+                OleDbCommand rescomm = new OleDbCommand(String.Format(
                     "SELECT ID, Code, CodeTraiterValeur1, CodeTraiterValeur2, IDSensCalcul, DoitEtreAfficher, ValeurPositive FROM RUBRIQUE_SUM " +
                     "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ORDER BY Code ", idtypedocument, annee)
-                    , reseconn);
-                OleDbDataReader reseccomm = reseccommcommt.ExecuteReader();
-                while (reseccomm.Read())
+                    , resconn);
+                OleDbDataReader resdr = rescomm.ExecuteReader();
+                while (resdr.Read())
                 {
                     int idrubsum = 0;
                     // ID is read as a 16-bit integer. A row with no ID, or an ID of 0, is skipped.
-                    if (!(reseccomm.IsDBNull(0))) idrubsum = reseccomm.GetInt16(0);
+                    if (!(resdr.IsDBNull(0))) idrubsum = resdr.GetInt16(0);
                     string codersum = "";
-                    if (!(reseccomm.IsDBNull(1))) codersum = reseccomm.GetString(1);
+                    if (!(resdr.IsDBNull(1))) codersum = resdr.GetString(1);
                     string codetrait1 = "";
-                    if (!(reseccomm.IsDBNull(2))) codetrait1 = reseccomm.GetString(2);
+                    if (!(resdr.IsDBNull(2))) codetrait1 = resdr.GetString(2);
                     string codetrait2 = "";
-                    if (!(reseccomm.IsDBNull(3))) codetrait2 = reseccomm.GetString(3);
+                    if (!(resdr.IsDBNull(3))) codetrait2 = resdr.GetString(3);
                     TypeSensCalcul typesenscalc = TypeSensCalcul.tscNone;
-                    if (!(reseccomm.IsDBNull(4)))
+                    if (!(resdr.IsDBNull(4)))
                     {
-                        int idsenscalcul = reseccomm.GetInt16(4);
+                        int idsenscalcul = resdr.GetInt16(4);
                         typesenscalc = _bilanpp.GetTypeSensCalc(idsenscalcul);
                     }
                     bool doafficher = false;
-                    if (!(reseccomm.IsDBNull(5))) doafficher = reseccomm.GetBoolean(5);
+                    if (!(resdr.IsDBNull(5))) doafficher = resdr.GetBoolean(5);
                     bool valpositive = false;
-                    if (!(reseccomm.IsDBNull(6))) valpositive = reseccomm.GetBoolean(6);
+                    if (!(resdr.IsDBNull(6))) valpositive = resdr.GetBoolean(6);
 
                     if (idrubsum > 0)
                     {
                         // A sum with neither year code set is not added to the list at all.
                         if ((codetrait1 != "") || (codetrait2 != ""))
                         {
-                            OleDbDataReader resesccomm;
+                            OleDbDataReader resitemdr;
                             decimal resultvaln0 = 0;
                             if (codetrait1 != "")
                             {
@@ -648,40 +648,40 @@ namespace eCDFObjects.SqlData
                                 // through the positional OLE DB parameter. With OLE DB, parameters
                                 // bind by position, so the name "@CodeTraiterValeur" is only a
                                 // label.
-                                OleDbCommand reseesccommm = new OleDbCommand(String.Format(
+                                OleDbCommand resitemcomm = new OleDbCommand(String.Format(
                                     "SELECT ListeRubriques FROM RUBRIQUE_SUM_ITEM " +
                                     "WHERE (IDRubriqueSum = {0}) AND (CodeTraiterValeur = ?) ", idrubsum)
-                                    , reseconn);
-                                reseesccommm.Parameters.AddWithValue("@CodeTraiterValeur", codetrait1);
-                                resesccomm = reseesccommm.ExecuteReader();
-                                while (resesccomm.Read())
+                                    , resconn);
+                                resitemcomm.Parameters.AddWithValue("@CodeTraiterValeur", codetrait1);
+                                resitemdr = resitemcomm.ExecuteReader();
+                                while (resitemdr.Read())
                                 {
-                                    string listzerubs = "";
-                                    if (!(resesccomm.IsDBNull(0))) listzerubs = resesccomm.GetString(0);
+                                    string listerubriques = "";
+                                    if (!(resitemdr.IsDBNull(0))) listerubriques = resitemdr.GetString(0);
 
                                     // ListeRubriques is a comma-separated list. For example, "A1,
                                     // -B2, C3" gives A1 - B2 + C3.
-                                    while (listzerubs != "")
+                                    while (listerubriques != "")
                                     {
                                         string codeRubriqueN_0 = "";
-                                        if (listzerubs.IndexOf(',') >= 0)
+                                        if (listerubriques.IndexOf(',') >= 0)
                                         {
-                                            codeRubriqueN_0 = listzerubs.Substring(0, listzerubs.IndexOf(','));
-                                            listzerubs = listzerubs.Substring(listzerubs.IndexOf(',') + 1);
+                                            codeRubriqueN_0 = listerubriques.Substring(0, listerubriques.IndexOf(','));
+                                            listerubriques = listerubriques.Substring(listerubriques.IndexOf(',') + 1);
                                         }
                                         else
                                         {
-                                            codeRubriqueN_0 = listzerubs;
-                                            listzerubs = "";
+                                            codeRubriqueN_0 = listerubriques;
+                                            listerubriques = "";
                                         }
                                         codeRubriqueN_0 = codeRubriqueN_0.Trim();
-                                        string listsigni = "+";
+                                        string signerubrique = "+";
                                         // If a '-' appears anywhere in an item, the item counts as
                                         // negative and only the text after the first '-' is kept
                                         // as the code.
                                         if (codeRubriqueN_0.IndexOf('-') >= 0)
                                         {
-                                            listsigni = "-";
+                                            signerubrique = "-";
                                             codeRubriqueN_0 = codeRubriqueN_0.Substring(codeRubriqueN_0.IndexOf('-') + 1);
                                             codeRubriqueN_0 = codeRubriqueN_0.Trim();
                                         }
@@ -697,52 +697,52 @@ namespace eCDFObjects.SqlData
                                             );
                                         if (rbp != null)
                                         {
-                                            if (listsigni == "-") resultvaln0 -= rbp.MontantValeurN_0;
+                                            if (signerubrique == "-") resultvaln0 -= rbp.MontantValeurN_0;
                                             else resultvaln0 += rbp.MontantValeurN_0;
                                         }
 
                                         // Cancellation is checked for each item. Returning here
                                         // means the partial sum is not added.
                                         _bilanpp.GetCDFFile().CancelWorkAction();
-                                        if (_bilanpp.GetCDFFile().IsCancelled) {resesccomm.Close(); reseccomm.Close(); reseconn.Close(); return;}
+                                        if (_bilanpp.GetCDFFile().IsCancelled) {resitemdr.Close(); resdr.Close(); resconn.Close(); return;}
                                     }
                                 }
-                                resesccomm.Close();
+                                resitemdr.Close();
                             }
                             // This mirrors the block above for year N-1, matching items by
                             // CodeExerciceN_1 and summing MontantValeurN_1.
                             decimal resultval_n_1 = 0;
                             if (codetrait2 != "")
                             {
-                                OleDbCommand reseesccommm = new OleDbCommand(String.Format(
+                                OleDbCommand resitemcomm = new OleDbCommand(String.Format(
                                     "SELECT ListeRubriques FROM RUBRIQUE_SUM_ITEM " +
                                     "WHERE (IDRubriqueSum = {0}) AND (CodeTraiterValeur = ?) ", idrubsum)
-                                    , reseconn);
-                                reseesccommm.Parameters.AddWithValue("@CodeTraiterValeur", codetrait2);
-                                resesccomm = reseesccommm.ExecuteReader();
-                                while (resesccomm.Read())
+                                    , resconn);
+                                resitemcomm.Parameters.AddWithValue("@CodeTraiterValeur", codetrait2);
+                                resitemdr = resitemcomm.ExecuteReader();
+                                while (resitemdr.Read())
                                 {
-                                    string listzerubs = "";
-                                    if (!(resesccomm.IsDBNull(0))) listzerubs = resesccomm.GetString(0);
+                                    string listerubriques = "";
+                                    if (!(resitemdr.IsDBNull(0))) listerubriques = resitemdr.GetString(0);
 
-                                    while (listzerubs != "")
+                                    while (listerubriques != "")
                                     {
                                         string codeRubriqueN_1 = "";
-                                        if (listzerubs.IndexOf(',') >= 0)
+                                        if (listerubriques.IndexOf(',') >= 0)
                                         {
-                                            codeRubriqueN_1 = listzerubs.Substring(0, listzerubs.IndexOf(','));
-                                            listzerubs = listzerubs.Substring(listzerubs.IndexOf(',') + 1);
+                                            codeRubriqueN_1 = listerubriques.Substring(0, listerubriques.IndexOf(','));
+                                            listerubriques = listerubriques.Substring(listerubriques.IndexOf(',') + 1);
                                         }
                                         else
                                         {
-                                            codeRubriqueN_1 = listzerubs;
-                                            listzerubs = "";
+                                            codeRubriqueN_1 = listerubriques;
+                                            listerubriques = "";
                                         }
                                         codeRubriqueN_1 = codeRubriqueN_1.Trim();
-                                        string listsigni = "+";
+                                        string signerubrique = "+";
                                         if (codeRubriqueN_1.IndexOf('-') >= 0)
                                         {
-                                            listsigni = "-";
+                                            signerubrique = "-";
                                             codeRubriqueN_1 = codeRubriqueN_1.Substring(codeRubriqueN_1.IndexOf('-') + 1);
                                             codeRubriqueN_1 = codeRubriqueN_1.Trim();
                                         }
@@ -755,34 +755,34 @@ namespace eCDFObjects.SqlData
                                             );
                                         if (rbp != null)
                                         {
-                                            if (listsigni == "-") resultval_n_1 -= rbp.MontantValeurN_1;
+                                            if (signerubrique == "-") resultval_n_1 -= rbp.MontantValeurN_1;
                                             else resultval_n_1 += rbp.MontantValeurN_1;
                                         }
 
                                         _bilanpp.GetCDFFile().CancelWorkAction();
-                                        if (_bilanpp.GetCDFFile().IsCancelled) {resesccomm.Close(); reseccomm.Close(); reseconn.Close(); return;}
+                                        if (_bilanpp.GetCDFFile().IsCancelled) {resitemdr.Close(); resdr.Close(); resconn.Close(); return;}
                                     }
                                 }
-                                resesccomm.Close();
+                                resitemdr.Close();
                             }
 
                             if (_rubriclist == null) _rubriclist = new List<CRubriqueBP>();
                             // A summed rubric has no parent, so its amounts are never carried
                             // upward. DoitEtreAfficher is passed in the place that simple rubrics
-                            // use for taglist.
+                            // use for estobligatoire.
                             _rubriclist.Add(new CRubriqueBP(codersum, "", "", "", codetrait1, codetrait2, 
                                 resultvaln0, resultval_n_1, typesenscalc, doafficher, valpositive));
 
                             _bilanpp.GetCDFFile().CancelWorkAction();
-                            if (_bilanpp.GetCDFFile().IsCancelled) {reseccomm.Close(); reseconn.Close(); return;}
+                            if (_bilanpp.GetCDFFile().IsCancelled) {resdr.Close(); resconn.Close(); return;}
                             _bilanpp.GetCDFFile().UpdateJauge(4);
                         }
                     }
                 }
-                reseccomm.Close();
+                resdr.Close();
                 _bilanpp.GetCDFFile().CancelWorkAction();
-                if (_bilanpp.GetCDFFile().IsCancelled) {reseconn.Close(); return;}
-                reseconn.Close();
+                if (_bilanpp.GetCDFFile().IsCancelled) {resconn.Close(); return;}
+                resconn.Close();
             }
             #region acces externe
             /// <summary>
@@ -940,12 +940,12 @@ namespace eCDFObjects.SqlData
                         " GROUP BY AA.Annee, AA.CodePCN ";
 				}
 
-                OleDbConnection reseconn = TheNewConnection();
-                reseconn.Open();
+                OleDbConnection resconn = TheNewConnection();
+                resconn.Open();
 
-                OleDbCommand resecomm = new OleDbCommand(pszRes, reseconn);
-                OleDbDataReader resesr = resecomm.ExecuteReader();
-                while (resesr.Read())
+                OleDbCommand rescomm = new OleDbCommand(pszRes, resconn);
+                OleDbDataReader resdr = rescomm.ExecuteReader();
+                while (resdr.Read())
                 {
                     try
                     {
@@ -953,11 +953,11 @@ namespace eCDFObjects.SqlData
                         string codepcn = "";
                         decimal montant_n_d = 0;
                         decimal montant_n_c = 0;
-                        if (!(resesr.IsDBNull(0))) annee = resesr.GetInt32(0);
-                        if (!(resesr.IsDBNull(1))) codepcn = resesr.GetString(1);
+                        if (!(resdr.IsDBNull(0))) annee = resdr.GetInt32(0);
+                        if (!(resdr.IsDBNull(1))) codepcn = resdr.GetString(1);
                         // The sums are read as double and converted to decimal.
-                        if (!(resesr.IsDBNull(2))) montant_n_d = (decimal)resesr.GetDouble(2);
-                        if (!(resesr.IsDBNull(3))) montant_n_c = (decimal)resesr.GetDouble(3);
+                        if (!(resdr.IsDBNull(2))) montant_n_d = (decimal)resdr.GetDouble(2);
+                        if (!(resdr.IsDBNull(3))) montant_n_c = (decimal)resdr.GetDouble(3);
 
                         if (valmontlist == null) valmontlist = new List<CValMontantBP>();
                         valmontlist.Add(new CValMontantBP(codepcn, annee, montant_n_d, montant_n_c));
@@ -967,8 +967,8 @@ namespace eCDFObjects.SqlData
                         throw exp;
                     }
                 }
-                resesr.Close();
-                reseconn.Close();
+                resdr.Close();
+                resconn.Close();
 
                 this.retrieved = true;
             }
@@ -1061,21 +1061,21 @@ namespace eCDFObjects.SqlData
                         "GROUP BY AA.Annee ORDER BY AA.Annee ";
 				}
 
-                OleDbConnection reseconn = TheNewConnection();
-                reseconn.Open();
+                OleDbConnection resconn = TheNewConnection();
+                resconn.Open();
 
-                OleDbCommand resecomm = new OleDbCommand(pszRes, reseconn);
-                OleDbDataReader resesr = resecomm.ExecuteReader();
-                while (resesr.Read())
+                OleDbCommand rescomm = new OleDbCommand(pszRes, resconn);
+                OleDbDataReader resdr = rescomm.ExecuteReader();
+                while (resdr.Read())
                 {
                     try
                     {
                         annee = 0;
                         decimal montant_n_d = 0;
                         decimal montant_n_c = 0;
-                        if (!(resesr.IsDBNull(0))) annee = resesr.GetInt32(0);
-                        if (!(resesr.IsDBNull(1))) montant_n_d = (decimal)resesr.GetDouble(1);
-                        if (!(resesr.IsDBNull(2))) montant_n_c = (decimal)resesr.GetDouble(2);
+                        if (!(resdr.IsDBNull(0))) annee = resdr.GetInt32(0);
+                        if (!(resdr.IsDBNull(1))) montant_n_d = (decimal)resdr.GetDouble(1);
+                        if (!(resdr.IsDBNull(2))) montant_n_c = (decimal)resdr.GetDouble(2);
 
                         if (annee == _anneen0) _valeurexern0 = _valeurexern0 + (montant_n_c - montant_n_d);
                         if (annee == _anneen1) _valeurexern1 = _valeurexern1 + (montant_n_c - montant_n_d);
@@ -1085,8 +1085,8 @@ namespace eCDFObjects.SqlData
                         throw exp;
                     }
                 }
-                resesr.Close();
-                reseconn.Close();
+                resdr.Close();
+                resconn.Close();
             }
         }
     }
