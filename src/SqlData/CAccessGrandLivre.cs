@@ -285,13 +285,13 @@ namespace eCDFObjects.SqlData
                                 }
                                 sCodeRubrique = sCodeRubrique.Trim();
 
-                                string sCodePeriodeRubrique = "+";
+                                string sSigneRubrique = "+";
                                 // Any '-' in a token marks it as subtracted, and the code is taken
                                 // from the text after the first '-'. A code that itself contains a
                                 // hyphen would therefore lose its prefix.
                                 if (sCodeRubrique.IndexOf('-') >= 0)
                                 {
-                                    sCodePeriodeRubrique = "-";
+                                    sSigneRubrique = "-";
                                     sCodeRubrique = sCodeRubrique.Substring(sCodeRubrique.IndexOf('-') + 1);
                                     sCodeRubrique = sCodeRubrique.Trim();
                                 }
@@ -304,7 +304,7 @@ namespace eCDFObjects.SqlData
                                 // later in Code order, adds zero and raises no error.
                                 if (c != null)
                                 {
-                                    if (sCodePeriodeRubrique == "-")
+                                    if (sSigneRubrique == "-")
                                     {
                                         montantD -= c.MontantValeurD;
                                         montantC -= c.MontantValeurC;

@@ -35,33 +35,33 @@ namespace eCDFObjects.SqlData {
     }
     private int GetNombreDonnees() {
       int nbredonnees = 0;
-      int lqbsciencesdoc = 0;
+      int idtypedocument = 0;
       OleDbDataReader dreader;
       OleDbConnection dbconnect = TheNewConnection();
       dbconnect.Open();
       try {
         /* intitaliser avec les en-têtes*/
         nbredonnees = 20;
-        lqbsciencesdoc = 0;
+        idtypedocument = 0;
         if (ismakerubriquebl) {
           // Balance-sheet document ids are 1, 2 and 3 for complete, abridged and S.P.F. An unknown
           // type throws only when this section is requested.
           switch (typedocument) {
             case ETypeDocumentCDF_CAN.ecanDocumentComplet:
-              lqbsciencesdoc = 1;
+              idtypedocument = 1;
               break;
             case ETypeDocumentCDF_CAN.ecanDocumentAbrege:
-              lqbsciencesdoc = 2;
+              idtypedocument = 2;
               break;
             case ETypeDocumentCDF_CAN.ecanDocumentSoParFi:
-              lqbsciencesdoc = 3;
+              idtypedocument = 3;
               break;
             default:
               throw new Exception("L'option de document n'est pas défini!");
           }
           /* rubrique bilan */
           OleDbCommand rubsbilancmd = new OleDbCommand(String.Format("SELECT COUNT(*) FROM RUBRIQUE_BILAN " +
-            "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", lqbsciencesdoc, annee), dbconnect);
+            "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", idtypedocument, annee), dbconnect);
           /* lire */
           dreader = rubsbilancmd.ExecuteReader();
           while (dreader.Read()) {
@@ -75,7 +75,7 @@ namespace eCDFObjects.SqlData {
           OleDbCommand rubslggrndcmd = new OleDbCommand(String.Format("SELECT COUNT(*) AS Nombre " +
             "FROM RUBRIQUE_SUM RS " +
             "INNER JOIN RUBRIQUE_SUM_ITEM RSI ON RS.ID = RSI.IDRubriqueSum " +
-            "WHERE (RS.IDTypeDocument = {0}) ", lqbsciencesdoc), dbconnect);
+            "WHERE (RS.IDTypeDocument = {0}) ", idtypedocument), dbconnect);
           /* lire */
           dreader = rubslggrndcmd.ExecuteReader();
           while (dreader.Read()) {
@@ -87,26 +87,26 @@ namespace eCDFObjects.SqlData {
           } /*while(dreader.Read())*/
           dreader.Close();
         } /*if ismakerubriquebl*/
-        lqbsciencesdoc = 0;
+        idtypedocument = 0;
         if (ismakerubriquepp) {
           // Profit-and-loss ids are 4, 5 and 6, i.e. the balance-sheet id plus 3. The query still
           // reads RUBRIQUE_BILAN, filtered by these ids.
           switch (typedocument) {
             case ETypeDocumentCDF_CAN.ecanDocumentComplet:
-              lqbsciencesdoc = 4;
+              idtypedocument = 4;
               break;
             case ETypeDocumentCDF_CAN.ecanDocumentAbrege:
-              lqbsciencesdoc = 5;
+              idtypedocument = 5;
               break;
             case ETypeDocumentCDF_CAN.ecanDocumentSoParFi:
-              lqbsciencesdoc = 6;
+              idtypedocument = 6;
               break;
             default:
               throw new Exception("L'option de document n'est pas défini!");
           }
           /* rubrique profits et pertes */
           OleDbCommand rubspecmd = new OleDbCommand(String.Format("SELECT COUNT(*) FROM RUBRIQUE_BILAN " +
-            "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", lqbsciencesdoc, annee), dbconnect);
+            "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", idtypedocument, annee), dbconnect);
           /* lire */
           dreader = rubspecmd.ExecuteReader();
           while (dreader.Read()) {
@@ -119,7 +119,7 @@ namespace eCDFObjects.SqlData {
           OleDbCommand rubslggrndcmd = new OleDbCommand(String.Format("SELECT COUNT(*) AS Nombre " +
             "FROM RUBRIQUE_SUM RS " +
             "INNER JOIN RUBRIQUE_SUM_ITEM RSI ON RS.ID = RSI.IDRubriqueSum " +
-            "WHERE (RS.IDTypeDocument = {0}) ", lqbsciencesdoc), dbconnect);
+            "WHERE (RS.IDTypeDocument = {0}) ", idtypedocument), dbconnect);
           /* lire */
           dreader = rubslggrndcmd.ExecuteReader();
           while (dreader.Read()) {
@@ -129,14 +129,14 @@ namespace eCDFObjects.SqlData {
           } /*while(dreader.Read())*/
           dreader.Close();
         } /*if ismakerubriquepp*/
-        lqbsciencesdoc = 0;
+        idtypedocument = 0;
         if (ismakegrandlivre) {
           // The general ledger always uses id 7, whatever the document type. Here both accounts and
           // sum links weigh 3 each, with no halving.
-          lqbsciencesdoc = 7;
+          idtypedocument = 7;
           /* plan comptable */
           OleDbCommand plancmptcmd = new OleDbCommand(String.Format("SELECT COUNT(*) FROM PLAN_COMPTABLE " +
-            "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", lqbsciencesdoc, annee), dbconnect);
+            "WHERE (IDTypeDocument = {0}) AND (DebutValidite <= {1}) AND (FinValidite >= {1}) ", idtypedocument, annee), dbconnect);
           /* lire */
           dreader = plancmptcmd.ExecuteReader();
           while (dreader.Read()) {
@@ -149,7 +149,7 @@ namespace eCDFObjects.SqlData {
           OleDbCommand rubslggrndcmd = new OleDbCommand(String.Format("SELECT COUNT(*) AS Nombre " +
             "FROM RUBRIQUE_SUM RS " +
             "INNER JOIN RUBRIQUE_SUM_ITEM RSI ON RS.ID = RSI.IDRubriqueSum " +
-            "WHERE (RS.IDTypeDocument = {0}) ", lqbsciencesdoc), dbconnect);
+            "WHERE (RS.IDTypeDocument = {0}) ", idtypedocument), dbconnect);
           /* lire */
           dreader = rubslggrndcmd.ExecuteReader();
           while (dreader.Read()) {

@@ -336,10 +336,10 @@ namespace eCDFObjects.SqlData{
           }
           dreader.Close();
           /* liste d'exercices */
-          string strdtystm = String.Format("{0:yyyyMMdd}", DateTime.Now);
+          string strdatesysteme = String.Format("{0:yyyyMMdd}", DateTime.Now);
           OleDbCommand yearscmd = new OleDbCommand("SELECT Annee " +
             "FROM EXERCICE_ENTETE " +
-            "WHERE (Annee >= 2011) AND (Date_Debut <= " + strdtystm + ")" + /* 2011 -> version 4 wde */
+            "WHERE (Annee >= 2011) AND (Date_Debut <= " + strdatesysteme + ")" + /* 2011 -> version 4 wde */
             "ORDER BY Annee", cnx);
           dreader = yearscmd.ExecuteReader();
           int i = 0;
@@ -357,7 +357,7 @@ namespace eCDFObjects.SqlData{
           /* liste des exercices et périodes */
           OleDbCommand perscmd = new OleDbCommand("SELECT Annee, 1 AS CodePeriode, Date_Debut, Date_Fin " +
             "FROM EXERCICE_ENTETE " +
-            "WHERE (Annee >= 2011) AND (Date_Debut <= " + strdtystm + ") " +
+            "WHERE (Annee >= 2011) AND (Date_Debut <= " + strdatesysteme + ") " +
             "ORDER BY Annee", cnx);
           dreader = perscmd.ExecuteReader();
           i = 0;

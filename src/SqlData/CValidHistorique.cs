@@ -113,8 +113,6 @@ namespace eCDFObjects.SqlData
             int AddHistorique(OleDbConnection _connect, OleDbTransaction _transact, int _iddossier, int _idtypedocument,
                 int _annee, string _periode, string _nomfichierhisto,bool _optcomptebl, bool _optcomptepp, bool _optcomptegl)
             {
-                int IDRetour = 0;
-
                 // The three account options are stored as 0 or 1 because they are written as
                 // literals in the SQL text.
                 int vcomptebl = 0;
@@ -148,8 +146,7 @@ namespace eCDFObjects.SqlData
                 myCommand.ExecuteNonQuery();
 
                 // The returned ID links the error messages to this filing.
-                IDRetour = GetIDHistorique(_connect, _transact, _iddossier, _idtypedocument);
-                return IDRetour;
+                return GetIDHistorique(_connect, _transact, _iddossier, _idtypedocument);
             }
             //..................................................................
             void AddErrorMessage(OleDbConnection _connect, OleDbTransaction _transact, int _idhistorique, string[] _errorslist)
@@ -178,7 +175,7 @@ namespace eCDFObjects.SqlData
                 string _periode, string _nomfichierhisto, bool _optcomptebl, bool _optcomptepp, 
                 bool _optcomptegl, string[] _errorslist)
             {
-                bool IDRetour = true;
+                bool bRetour = true;
                                
                 // The connection is opened here and always closed in the finally block, whether
                 // the commit or the rollback ran.
@@ -205,7 +202,7 @@ namespace eCDFObjects.SqlData
                 }
                 catch (Exception e)
                 {
-                    IDRetour = false;                    
+                    bRetour = false;                    
                     // Any exception, including one from the insert of a single message, undoes
                     // every row written for this filing.
                     transact.Rollback();
@@ -215,7 +212,7 @@ namespace eCDFObjects.SqlData
                 {
                     myConnection.Close();
                 }
-                return IDRetour;
+                return bRetour;
             }
         }
     }
