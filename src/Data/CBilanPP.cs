@@ -313,14 +313,14 @@ namespace eCDFObjects.Data
 
                 // The "." to "," replace matters only when the current culture formats with a
                 // point. Both sides go through it, so the comparison does not depend on culture.
-                string s201n0 = string.Format("{0:0.00}", v201n0).Replace(".", ","); ;
+                string s201n0 = string.Format("{0:0.00}", v201n0).Replace(".", ",");
                 string s405 = string.Format("{0:0.00}", v405n0);
                 s405 = s405.Replace(".", ",");
                 if (s201n0 != s405)
                 {
                     cdffile.AddErrorMessage(String.Format(errlogErr6, 201, 405));
                 }
-                string s202n0 = string.Format("{0:0.00}", v202n0).Replace(".", ","); ;
+                string s202n0 = string.Format("{0:0.00}", v202n0).Replace(".", ",");
                 string s406 = string.Format("{0:0.00}", v406n0);
                 s406 = s406.Replace(".", ",");
                 if (s202n0 != s406)
@@ -328,14 +328,14 @@ namespace eCDFObjects.Data
                     cdffile.AddErrorMessage(String.Format(errlogErr6, 202, 406));
                 }
 
-                string s641n0 = string.Format("{0:0.00}", v641n0).Replace(".", ","); ;
+                string s641n0 = string.Format("{0:0.00}", v641n0).Replace(".", ",");
                 string s737 = string.Format("{0:0.00}", v737n0);
                 s737 = s737.Replace(".", ",");
                 if (s641n0 != s737)
                 {
                     cdffile.AddErrorMessage(String.Format(errlogErr6, 641, 737));
                 }
-                string s642n0 = string.Format("{0:0.00}", v642n0).Replace(".", ","); ;
+                string s642n0 = string.Format("{0:0.00}", v642n0).Replace(".", ",");
                 string s738 = string.Format("{0:0.00}", v738n0);
                 s738 = s738.Replace(".", ",");
                 if (s642n0 != s738)

@@ -158,7 +158,7 @@ namespace eCDFObjects.Data
                 string errlogErr6 = "Le champ {0} doit être identique au champ {1}";
                 string errlogErr7 = "Le champ {0} ne respecte pas les critères de différence.";
 
-                string s0161n0 = string.Format("{0:0.00}", m0161n0).Replace(".", ","); ;
+                string s0161n0 = string.Format("{0:0.00}", m0161n0).Replace(".", ",");
                 string s2257 = string.Format("{0:0.00}", m2257n0);
                 s2257 = s2257.Replace(".", ",");
                 if (s0161n0 != s2257)

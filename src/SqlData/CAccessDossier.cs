@@ -54,7 +54,7 @@ namespace eCDFObjects.SqlData{
           command.Parameters.AddWithValue("@Code", _codedossier ?? "");
           dreader = command.ExecuteReader();
           if (dreader.Read()) {
-            code = (string) dreader.GetString(0);
+            code = dreader.GetString(0);
           }
           dreader.Close();
         } /* sql<>"" */
@@ -92,7 +92,7 @@ namespace eCDFObjects.SqlData{
               Array.Resize<string>(ref dossierlist, i);
             }
             /* exploiter le résultat*/
-            dossierlist[i-1] = (string) dreader.GetString(0);
+            dossierlist[i-1] = dreader.GetString(0);
           } /* while(dreader.Read()) */
           dreader.Close();
         } finally {
