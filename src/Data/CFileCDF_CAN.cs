@@ -401,49 +401,49 @@ namespace eCDFObjects.Data
                 // in finally ends all open elements.
                 if (IsCancelled) {return;}
 
-                string strcre;
+                string strtypedecl;
                 if (makecdffiles.eCDFParams_CAN.IsMakeRubriqueBL)
                 {
                     // TypeDocument throws for an unknown id, so one of the three cases always sets
                     // the name.
-                    strcre = "";
+                    strtypedecl = "";
                     switch (TypeDocument)
                     {
                         case ETypeDocumentCDF_CAN.ecanDocumentComplet:
-                            strcre = "CA_BILAN";
+                            strtypedecl = "CA_BILAN";
                             break;
 
                         case ETypeDocumentCDF_CAN.ecanDocumentAbrege:
-                            strcre = "CA_BILANABR";
+                            strtypedecl = "CA_BILANABR";
                             break;
 
                         case ETypeDocumentCDF_CAN.ecanDocumentSoParFi:
-                            strcre = "CA_BILANSOPARFI";
+                            strtypedecl = "CA_BILANSOPARFI";
                             break;
                     }
-                    bilan.CDFCreateXMLElement(strcre, CodeLangue, Exercice, DateDebutExercice, DateFinalExercice, CodeDevise);
+                    bilan.CDFCreateXMLElement(strtypedecl, CodeLangue, Exercice, DateDebutExercice, DateFinalExercice, CodeDevise);
                 }
 
                 if (IsCancelled) {return;}
 
                 if (makecdffiles.eCDFParams_CAN.IsMakeRubriquePP)
                 {
-                    strcre = "";
+                    strtypedecl = "";
                     switch (TypeDocument)
                     {
                         case ETypeDocumentCDF_CAN.ecanDocumentComplet:
-                            strcre = "CA_COMPP";
+                            strtypedecl = "CA_COMPP";
                             break;
 
                         case ETypeDocumentCDF_CAN.ecanDocumentAbrege:
-                            strcre = "CA_COMPPABR";
+                            strtypedecl = "CA_COMPPABR";
                             break;
 
                         case ETypeDocumentCDF_CAN.ecanDocumentSoParFi:
-                            strcre = "CA_COMPPSOPARFI";
+                            strtypedecl = "CA_COMPPSOPARFI";
                             break;
                     }
-                    profitperte.CDFCreateXMLElement(strcre, CodeLangue, Exercice, DateDebutExercice, DateFinalExercice, CodeDevise);
+                    profitperte.CDFCreateXMLElement(strtypedecl, CodeLangue, Exercice, DateDebutExercice, DateFinalExercice, CodeDevise);
                 }
 
                 if (IsCancelled) {return;}

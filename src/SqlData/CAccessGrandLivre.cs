@@ -254,20 +254,20 @@ namespace eCDFObjects.SqlData
 
                         // Requête des rubriques liées à cette rubrique par son equation
 
-                        OleDbCommand commandsmpl = new OleDbCommand(
+                        OleDbCommand commanditem = new OleDbCommand(
                             string.Format("SELECT ListeRubriques FROM RUBRIQUE_SUM_ITEM WHERE (IDRubriqueSum = {0}) AND (CodeTraiterValeur = ?) ", id),
                             myoleconnection);
                         // Only ListeRubriques rows whose CodeTraiterValeur matches the first
                         // display code are read. The second code is stored on the item but is not
                         // used to select operands.
-                        commandsmpl.Parameters.AddWithValue("?", codeaffichage);
+                        commanditem.Parameters.AddWithValue("?", codeaffichage);
 
-                        OleDbDataReader readersmpl = commandsmpl.ExecuteReader();
+                        OleDbDataReader readeritem = commanditem.ExecuteReader();
 
-                        while (readersmpl.Read())
+                        while (readeritem.Read())
                         {
                             string listerubrique = "";
-                            if (!readersmpl.IsDBNull(0)) listerubrique = readersmpl.GetString(0);
+                            if (!readeritem.IsDBNull(0)) listerubrique = readeritem.GetString(0);
 
                             // recherches des rubriques impliquées (par default additionnées)
                             while (listerubrique != "")
@@ -318,12 +318,12 @@ namespace eCDFObjects.SqlData
 
                                 // contrôle de l'utilisateur
                                 _grandlivre.GetCDFFile().CancelWorkAction();
-                                if (_grandlivre.GetCDFFile().IsCancelled == true) {readersmpl.Close(); mydatareader.Close(); myoleconnection.Close(); return;}
+                                if (_grandlivre.GetCDFFile().IsCancelled == true) {readeritem.Close(); mydatareader.Close(); myoleconnection.Close(); return;}
                             }
 
                         }
 
-                        readersmpl.Close();
+                        readeritem.Close();
 
                         if (_accountlist == null)
                             _accountlist = new List<CRubriqueGL>();
